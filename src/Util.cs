@@ -3,6 +3,9 @@ using System.Windows.Forms;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using System.Xml.Schema;
+using System.IO;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace CTe_Util
@@ -211,7 +214,44 @@ namespace CTe_Util
                 return RetornoCertificado;
             }
         }
-        internal int PegaCertificado(ref string Nome, out string MsgRetorno, ref X509Certificate2 cert)
+        /// <summary>
+        /// Pesquisa um certificado digital válido para assinatura e retorna os seus dados.
+        /// </summary>
+        /// <param name="Nome">Subject name do certificado; vazio abre uma janela para o usuário escolher o certificado</param>
+        /// <param name="MsgResultado">Mensagem de resultado</param>
+        /// <param name="Titular">Nome do titular do certificado</param>
+        /// <param name="CNPJ">CNPJ do titular do certificado</param>
+        /// <param name="NroSerie">Número de série do certificado</param>
+        /// <param name="Emissor">Emissor do certificado</param>
+        /// <param name="InicioValidade">Início da validade (dd/MM/yyyy)</param>
+        /// <param name="FimValidade">Fim da validade (dd/MM/yyyy)</param>
+        /// <returns>Código de retorno da pesquisa: 0 = selecionado; 1 = encontrado</returns>
+        public int PegaDadosCertificado(ref string Nome, out string MsgResultado, out string Titular, out string CNPJ, out string NroSerie, out string Emissor, out string InicioValidade, out string FimValidade)
+        {
+            X509Certificate2 cert = new X509Certificate2();
+            Titular = "";
+            CNPJ = "";
+            NroSerie = "";
+            Emissor = "";
+            InicioValidade = "";
+            FimValidade = "";
+            int RetornoCertificado = Seleciona_Certificado(ref Nome, out MsgResultado, ref cert);
+            if (RetornoCertificado <= 1)
+            {
+                string[] nomeCNPJ = cert.GetNameInfo(X509NameType.SimpleName, false).Split(new char[] { ':' }, 2);
+                Titular = nomeCNPJ[0];
+                if (nomeCNPJ.Length > 1)
+                {
+                    CNPJ = nomeCNPJ[1];
+                }
+                NroSerie = cert.SerialNumber;
+                Emissor = cert.Issuer;
+                InicioValidade = cert.NotBefore.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                FimValidade = cert.NotAfter.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            }
+            return RetornoCertificado;
+        }
+        internal int Seleciona_Certificado(ref string Nome, out string MsgRetorno, ref X509Certificate2 cert)
         {
             MsgRetorno = "";
             try
@@ -360,6 +400,70 @@ namespace CTe_Util
                 return 1;
             }
         }
+        /// <summary>
+        /// Valida o XML no schema do tipo de documento informado.
+        /// </summary>
+        /// <param name="XML">Conteúdo do XML</param>
+        /// <param name="tipoXML">Tipo do documento: 1 = CT-e; 2 = lote de CT-e (enviCTe)</param>
+        /// <param name="msgResultado">Mensagem de resultado</param>
+        /// <param name="qtdeErros">Quantidade de erros encontrados na validação</param>
+        /// <param name="erroXML">Mensagens dos erros encontrados, uma por linha</param>
+        /// <returns>Código de retorno: 0 = XML válido</returns>
+        public int ValidaXML(string XML, int tipoXML, out string msgResultado, out int qtdeErros, out string erroXML)
+        {
+            qtdeErros = 0;
+            erroXML = "";
+            string arquivoSchema;
+            if (tipoXML == 1)
+            {
+                arquivoSchema = "cte.xsd";
+            }
+            else if (tipoXML == 2)
+            {
+                arquivoSchema = "enviCTe.xsd";
+            }
+            else
+            {
+                msgResultado = "1 - Erro: Tipo de XML (" + tipoXML.ToString() + ") inválido, informe 1 (CT-e) ou 2 (lote de CT-e)";
+                return 1;
+            }
+            XmlDocument xmldoc = new XmlDocument();
+            try
+            {
+                xmldoc.LoadXml(XML);
+            }
+            catch (Exception ex)
+            {
+                msgResultado = "2 - Erro: XML mal formado - " + ex.Message;
+                return 2;
+            }
+            int erros = 0;
+            string mensagens = "";
+            XmlReaderSettings validacao = new XmlReaderSettings();
+            validacao.ValidationType = ValidationType.Schema;
+            validacao.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
+            validacao.Schemas.Add("http://www.portalfiscal.inf.br/cte", Path.Combine(Path.GetDirectoryName(typeof(Util).Assembly.Location), arquivoSchema));
+            validacao.ValidationEventHandler += delegate(object sender, ValidationEventArgs e)
+            {
+                erros++;
+                mensagens += e.Message + "\r\n";
+            };
+            using (XmlReader leitor = XmlReader.Create(new StringReader(XML), validacao))
+            {
+                while (leitor.Read())
+                {
+                }
+            }
+            qtdeErros = erros;
+            erroXML = mensagens;
+            if (erros > 0)
+            {
+                msgResultado = "3 - Erro: XML não confere com o schema " + arquivoSchema + " - " + erros.ToString() + " erro(s)";
+                return 3;
+            }
+            msgResultado = "OK - XML válido";
+            return 0;
+        }
         private static bool ValidaChave(string EditBox1)
         {
             string chaveCalculada;
@@ -378,6 +482,36 @@ namespace CTe_Util
             }
             chaveCalculada = MontaChaveComDV(chave.Substring(0, 43));
             return chave.Equals(chaveCalculada);
+        }
+        internal static bool ValidaCNPJ(string CNPJ)
+        {
+            if (CNPJ == null || CNPJ.Length != 14)
+            {
+                return false;
+            }
+            foreach (char c in CNPJ)
+            {
+                if (c < '0' || c > '9')
+                {
+                    return false;
+                }
+            }
+            int[] pesos = { 6, 5, 4, 3, 2, 9, 8, 7, 6, 5, 4, 3, 2 };
+            for (int posDV = 12; posDV <= 13; posDV++)
+            {
+                int soma = 0;
+                for (int i = 0; i < posDV; i++)
+                {
+                    soma += (CNPJ[i] - '0') * pesos[i + 13 - posDV];
+                }
+                int resto = soma % 11;
+                int digito = resto < 2 ? 0 : 11 - resto;
+                if (CNPJ[posDV] - '0' != digito)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
         private static string GeraCodigoNumerico(string cTemp, string codigoSeguranca)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 using System.Runtime.InteropServices;
 
@@ -24,11 +25,17 @@ namespace CTe_Util
         [DispId(15)] int ConsultaCad(string siglaUF, int tipoAmbiente, string nomeCertificado, out string msgCabec,out string msgDados, out string msgRetWS, out string msgResultado,string tpArgumento,string argumento,string proxy,string usuario,string senha);
     }
 
+    [Guid("68ebc417-33bf-48cf-9833-1b738f4cdd5e")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface CTe_Util_Events
+    {
+    }
+
     public partial class Util : CTe_Util_Interface
     {
         #region PRIVADOS
 
-        internal int PegaInforCertificado(
+        internal int Valida_Chave_Consulta(
             int tipoCli,
             string ident_cnpj,
             string licenca,
@@ -93,7 +100,7 @@ namespace CTe_Util
         }
 
         //Extrai o CNPJ do emitente a partir da chave do CTe no XML
-        internal int ExtraiCNPJ(string xmlCTe, out string CNPJ, out string msgResultado)
+        internal int Valida_DocXML(string xmlCTe, out string CNPJ, out string msgResultado)
         {
             CNPJ = "";
 
@@ -142,7 +149,7 @@ namespace CTe_Util
         }
 
         //Pega o cStat e o xMotivo da tag de retorno informada
-        internal int PegaStatusRetorno(XmlDocument docRetorno, string nomeTag, out string msgResultado)
+        internal int Valida_Retorno(XmlDocument docRetorno, string nomeTag, out string msgResultado)
         {
             try
             {
@@ -177,6 +184,65 @@ namespace CTe_Util
                 msgResultado = Cifra.Decodifica("MQA2ACAALQAgAEUAcgByAG8AOgAgAFQAYQBnACAAKAA=") + nomeTag + Cifra.Decodifica("KQAgAGkAbgBlAHgAaQBzAHQAZQBuAHQAZQAgAG4AYQAgAG0AZQBuAHMAYQBnAGUAbQAgAGQAZQAgAHIAZQB0AG8AcgBuAG8AIAA=") + erro.Message;
                 return 16;
             }
+        }
+
+        //Tabela das siglas das UF com os códigos do IBGE
+        private static readonly string[,] TabelaUF = {
+            { "RO", "11" }, { "AC", "12" }, { "AM", "13" }, { "RR", "14" }, { "PA", "15" }, { "AP", "16" }, { "TO", "17" },
+            { "MA", "21" }, { "PI", "22" }, { "CE", "23" }, { "RN", "24" }, { "PB", "25" }, { "PE", "26" }, { "AL", "27" },
+            { "SE", "28" }, { "BA", "29" }, { "MG", "31" }, { "ES", "32" }, { "RJ", "33" }, { "SP", "35" }, { "PR", "41" },
+            { "SC", "42" }, { "RS", "43" }, { "MS", "50" }, { "MT", "51" }, { "GO", "52" }, { "DF", "53" } };
+
+        //Retorna o código IBGE da UF informada
+        internal string Organizacao_Data_UF(string siglaUF)
+        {
+            for (int i = 0; i < TabelaUF.GetLength(0); i++)
+            {
+                if (TabelaUF[i, 0] == siglaUF)
+                {
+                    return TabelaUF[i, 1];
+                }
+            }
+            return "LQAxAA==";
+        }
+
+        //Obtém do arquivo de configuração o endereço, o timeout e a versão SOAP do webservice
+        internal int Obtem_endereco(string siglaWS, int tipoAmbiente, string servico, out string endereco, out string msgResultado, out string timeout, out string versaoSoap)
+        {
+            endereco = "";
+            timeout = "";
+            versaoSoap = "";
+            string arquivo = Path.Combine(Path.GetDirectoryName(typeof(Util).Assembly.Location), "CTe_Util_WS.xml");
+            XmlDocument docConfig = new XmlDocument();
+            try
+            {
+                docConfig.Load(arquivo);
+            }
+            catch (Exception erro)
+            {
+                msgResultado = "31 - Erro: Arquivo de configuração dos webservices (" + arquivo + ") não pôde ser lido - " + erro.Message;
+                return 31;
+            }
+            foreach (XmlElement ws in docConfig.GetElementsByTagName("ws"))
+            {
+                if (ws.GetAttribute("siglaWS") == siglaWS && ws.GetAttribute("tpAmb") == tipoAmbiente.ToString() && ws.GetAttribute("servico") == servico)
+                {
+                    endereco = ws.GetAttribute("url");
+                    timeout = ws.GetAttribute("timeout");
+                    versaoSoap = ws.GetAttribute("versaoSoap");
+                    msgResultado = "OK";
+                    return 0;
+                }
+            }
+            msgResultado = "32 - Erro: Webservice (" + servico + ") não configurado para a sigla (" + siglaWS + ") e o ambiente (" + tipoAmbiente.ToString() + ") em " + arquivo;
+            return 32;
+        }
+
+        //Trata as falhas na chamada ao webservice que não têm tratamento próprio
+        internal string Trata_Erros(string mensagem, out int codRetWS)
+        {
+            codRetWS = 99;
+            return "99 - Erro: Falha na comunicação com o WS: " + mensagem;
         }
         #endregion
 
