@@ -67,6 +67,7 @@ namespace CTe_Util
                 store.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection collection = store.Certificates;
                 X509Certificate2Collection collection1 = collection.Find(X509FindType.FindBySubjectDistinguishedName,  Nome, false);
+                store.Close();
                 if (collection1.Count == 0)
                 {
                     RetornoWS = 2;
@@ -96,7 +97,7 @@ namespace CTe_Util
                             msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAAQQAgAHQAYQBnACAAZABlACAAYQBzAHMAaQBuAGEAdAB1AHIAYQAgAA==") + RefUri.Trim() + StringCrypt.Uncrypt("IABuAOMAbwAgAOkAIAB1AG4AaQBjAGEALAAgAGEAIABhAHMAcwBpAG4AYQB0AHUAcgBhACAAZABlAHYAZQAgAHMAZQByACAAcgBlAGEAbABpAHoAYQBkAGEAIABlAG0AIAB1AG0AIABDAFQALQBlACwAIABvACAAQwBUAC0AZQAgAGQAZQB2AGUAIABzAGUAcgAgAGkAbgBzAGUAcgBpAGQAYQAgAG4AbwAgAGwAbwB0AGUAIABzAG8AbQBlAG4AdABlACAAYQBwAPMAcwAgAG8AIABwAHIAbwBjAGUAcwBzAG8AIABkAGUAIABhAHMAcwBpAG4AYQB0AHUAcgBhAC4A");
                         }
                         else
-                        if (RefUri.Trim() == "" && XMLString.IndexOf(StringCrypt.Uncrypt("PABlAG4AdgBpAEMAVABlAD4A")) > 0)
+                        if (RefUri.Trim() != "" && XMLString.IndexOf(StringCrypt.Uncrypt("PABlAG4AdgBpAEMAVABlAD4A")) > 0)
                         {
                             RetornoWS = 6;
                             msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAAVABlAG4AdABhAHQAaQB2AGEAIABkAGUAIABhAHMAcwBpAG4AYQByACAAdQBtACAAQwBUAC0AZQAgAGMAbwBuAHQAaQBkAG8AIABlAG0AIAB1AG0AIABsAG8AdABlACwAIABhACAAYQBzAHMAaQBuAGEAdAB1AHIAYQAgAGQAZQB2AGUAIABzAGUAcgAgAHIAZQBhAGwAaQB6AGEAZABhACAAZQBtACAAdQBtACAAQwBUAC0AZQAgAGYAbwByAGEAIABkAG8AIABsAG8AdABlACwAIABkAGUAdgBlAG4AZABvACAAcwBlAHIAIABpAG4AcwBlAHIAaQBkAGEAIABuAG8AIABsAG8AdABlACAAcwBvAG0AZQBuAHQAZQAgAGEAcADzAHMAIABvACAAcAByAG8AYwBlAHMAcwBvACAAZABlACAAYQBzAHMAaQBuAGEAdAB1AHIAYQAuAA==");
@@ -339,13 +340,13 @@ namespace CTe_Util
                         StringCrypt.Uncrypt("IABuAPMAIABuAO4AIABFAHMAdABhAGQAbwAgACgARQB4AHQAZQBuAHMAYQBvACAAVABlAHIAcgBpAHQAbwByAGkAYQBsACkA");
                     return 1;
                 }
-                if (long.Parse(Ano) < 0 || long.Parse(Ano) > 99)
+                if (!long.TryParse(Ano, out long nAno) || nAno < 0 || nAno > 99)
                 {
                     msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAAQQBuAG8AIAA=") +
                         Ano + StringCrypt.Uncrypt("IAAuACAARABlAHYAZQAgAGMAbwBuAHQAZQByACAAbwAgAHUAbAB0AGkAbQBvAHMAIABkAO0AZwBpAHQAbwBzACAAZABvACAAQQBuAG8A");
                     return 2;
                 }
-                if (long.Parse(Mes) < 1 || long.Parse(Mes) > 12)
+                if (!long.TryParse(Mes, out long nMes) || nMes < 1 || nMes > 12)
                 {
                     msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAATQDqAHMAIAA=") + Mes +
                         StringCrypt.Uncrypt("IAAuACAARABlAHYAZQAgAGMAbwBuAHQAZQByACAAbwAgAEQA7QBnAGkAdABvACAARABvACAATQDqAHMAIABlACAAdgBhAGwAbwByAGUAcwAgAGQAZQAgACIAMQAyACIAIABhACAAIgAwADEAIgA=");
@@ -363,13 +364,13 @@ namespace CTe_Util
                         StringCrypt.Uncrypt("IAAuACAARABlAHYAZQAgAGMAbwBuAHQAZQByACAAbwAgAGMA8wBkAGkAZwBvACAAcAByAG8AdABvAGMAbwBsAG8AIABkAG8AIABDAFQALQBlACAAKABWAGUAcgBzAOMAbwAgADEALgAwAC4AMAAmAHEAdQBvAHQAOwA7AGEAbABmAGEAbgB1AG0A6QByAGkAYwBvAA==");
                     return 5;
                 }
-                if (long.Parse(serie) < 0 || long.Parse(serie) > 999)
+                if (!long.TryParse(serie, out long nSerie) || nSerie < 0 || nSerie > 999)
                 {
                     msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAAUwDpAHIAaQBlACAA") + serie +
                         StringCrypt.Uncrypt("IAAuACAARABlAHYAZQAgAGMAbwBuAHQAZQByACAAbwAgAEQA7QBnAGkAdABvACAARABhACAAUwDpAHIAaQBlACAAKAAwADAAMwApACAAbwB1ACAAdQBuAGkAdgBlAHIAcwBhACAAcAByAPMAcAByAGkAbwAoADkAOQA5KQA=");
                     return 6;
                 }
-                if (long.Parse(numero) < 1 || long.Parse(numero) > 999999999)
+                if (!long.TryParse(numero, out long nNumero) || nNumero < 1 || nNumero > 999999999)
                 {
                     msgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAATgD6AG0AZQByAG8AIAA=") + numero + 
                         StringCrypt.Uncrypt("IAAuACAARABlAHYAZQAgAGMAbwBuAHQAZQByACAAbwAgAEQA7QBnAGkAdABvACAARABvACAATgD6AG0AZQByAG8AIAAoADAAMAAwADAAMAAwADAAMAAxACAAYQAgADkAOQA5AHAAcgDzAHAAcgBpAG8AIAAoADkAOQA5ACkA");

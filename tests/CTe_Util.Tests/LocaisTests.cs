@@ -77,6 +77,15 @@ namespace CTe_Util.Tests
             Assert.Equal("", chave);
         }
 
+        [Fact]
+        public void CriaChaveCTe_recusa_ano_e_mes_nao_numericos()
+        {
+            // "MT" passa pela tabela de UF enquanto ela segue oculta
+            string cCT, cDV, chave;
+            Assert.Equal(2, util.CriaChaveCTe("MT", "", "12", "11222333000181", "57", "1", "1234", "SEGREDO", out msg, out cCT, out cDV, out chave));
+            Assert.Equal(3, util.CriaChaveCTe("MT", "26", "1A", "11222333000181", "57", "1", "1234", "SEGREDO", out msg, out cCT, out cDV, out chave));
+        }
+
         [Theory]
         [InlineData("11222333000181", true)]
         [InlineData("45997418000153", true)]
