@@ -19,7 +19,7 @@ namespace CTe_Util
     [ComSourceInterfaces(typeof(CTe_Util_Events))]
     public partial class Util : CTe_Util_Interface
     {
-        #region Váriaveisporpermissãodousuário
+        #region Variáveis por permissão do usuário
         private int _CodigoCNPJ;
         private string _Senha;
         #endregion
@@ -37,7 +37,7 @@ namespace CTe_Util
         {
             StringCrypt.Initialize();
         }
-        #region B
+        #region ASSINATURA, CERTIFICADO E CHAVE DE ACESSO
         /// <summary>
         /// Retorna a versão da DLL.
         /// </summary>
@@ -47,9 +47,9 @@ namespace CTe_Util
             return StringCrypt.Uncrypt("QwBUAGUAXwBVAHQAaQBsAF8AdgAwAC4AMwAgADAAMQAtADEAMAAtADIAMAAwADkAIAAtACAAqQAgADIAMAAwADkAIAAtACAAdwB3AHcALgBmAGwAZQB4AGQAbwBjAHMALgBjAG8AbQAuAGIAcgAgAC0AIABUAG8AZABvAHMAIABvAHMAIABkAGkAcgBlAGkAdABvAHMAIAByAGUAcwBlAHIAdgBhAGQAbwBzAA==");
         }
         /// <summary>
-        /// AssinaodocumentoXMLcomaAssinaturaDigitalIcpBrasil.
+        /// Assina o documento XML com a Assinatura Digital ICP-Brasil.
         /// </summary>
-        /// <param name="XMLString">DocumentodesejadoemformatodeString</param>
+        /// <param name="XMLString">Documento desejado em formato de String</param>
         /// <param name="RefUri">Tag a ser assinada</param>
         /// <param name="Nome">Subject name do Certificado Digital</param> 
         /// <param name="XMLAssinado">Conteúdo do XML assinado</param>
