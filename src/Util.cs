@@ -66,16 +66,16 @@ namespace CTe_Util
                 X509Store store = new X509Store(StringCrypt.Uncrypt("TQBZAA=="), StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindBySubjectDistinguishedName,  Nome, false);
+                X509Certificate2Collection selectedCollection = collection.Find(X509FindType.FindBySubjectDistinguishedName,  Nome, false);
                 store.Close();
-                if (collection1.Count == 0)
+                if (selectedCollection.Count == 0)
                 {
                     RetornoWS = 2;
                     msgResultado = StringCrypt.Uncrypt("") + Nome.Trim();
                 }
                 else
                 {
-                    cert = collection1[0];
+                    cert = selectedCollection[0];
                     string algorit1 = cert.GetKeyAlgorithm().ToString();
                     XmlDocument xmldoc = new XmlDocument();
                     xmldoc.PreserveWhitespace = false;
@@ -169,12 +169,12 @@ namespace CTe_Util
                 X509Store store = new X509Store(StringCrypt.Uncrypt("TQBZAA=="), StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, System.DateTime.Now, false);
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection validCollection = collection.Find(X509FindType.FindByTimeValid, System.DateTime.Now, false);
+                X509Certificate2Collection signingCollection = validCollection.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 if (Nome == "" || Nome == null)
                 {
-                        X509Certificate2Collection collection3 = X509Certificate2UI.SelectFromCollection(collection2, StringCrypt.Uncrypt(""), StringCrypt.Uncrypt("UwBlAGwAZQBjAGkAbwBuAGUAIABvACAAQwBlAHIAdABpAGYAaQBjAGEAZABvACAARABpAGcAaQB0AGEAbAAgAHAAYQByAGEAIAB1AHMAbwAgAG4AbwAgAGEAcABsAGkAYwBhAHQAaQB2AG8A"), X509SelectionFlag.SingleSelection);
-                    if (collection3.Count == 0)
+                        X509Certificate2Collection selectedCollection = X509Certificate2UI.SelectFromCollection(signingCollection, StringCrypt.Uncrypt(""), StringCrypt.Uncrypt("UwBlAGwAZQBjAGkAbwBuAGUAIABvACAAQwBlAHIAdABpAGYAaQBjAGEAZABvACAARABpAGcAaQB0AGEAbAAgAHAAYQByAGEAIAB1AHMAbwAgAG4AbwAgAGEAcABsAGkAYwBhAHQAaQB2AG8A"), X509SelectionFlag.SingleSelection);
+                    if (selectedCollection.Count == 0)
                     {
                         cert.Reset();
                         MsgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAATgBlAG4AaAB1AG0AIABDAGUAcgB0AGkAZgBpAGMAYQBkAG8AIABTAGUAbABlAGMAaQBvAG4AYQBkAG8A");
@@ -182,7 +182,7 @@ namespace CTe_Util
                     }
                     else
                     {
-                        cert = collection3[0];
+                        cert = selectedCollection[0];
                         MsgResultado = StringCrypt.Uncrypt("");
                         Nome = cert.Subject.ToString();
                         RetornoCertificado = 0;                                   //Certificado selecionado
@@ -190,8 +190,8 @@ namespace CTe_Util
                 }
                 else
                 {
-                    X509Certificate2Collection collection3 = collection2.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
-                    if (collection3.Count == 0)
+                    X509Certificate2Collection selectedCollection = signingCollection.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
+                    if (selectedCollection.Count == 0)
                     {
                         cert.Reset();
                         MsgResultado = StringCrypt.Uncrypt("RQByAHIAbwA6ACAATgBlAG4AaAB1AG0AIABjAGUAcgB0AGkAZgBpAGMAYQBkAG8AIAB2AOEAbABpAGQAbwAgAGYAbwBpACAAZQBuAGMAbwBuAHQAcgBhAGQAbwAgAGMAbwBtACAAbwAgAG4AbwBtAGUAIABpAG4AZgBvAHIAbQBhAGQAbwA=");
@@ -200,7 +200,7 @@ namespace CTe_Util
                     }
                     else
                     {
-                        cert = collection3[0];
+                        cert = selectedCollection[0];
                         MsgResultado = StringCrypt.Uncrypt("RgBvAGkAIABzAGUAbABlAGMAaQBvAG4AYQBkAG8AIAB1AG0AIABDAGUAcgB0AGkAZgBpAGMAYQBkAG8AIABjAG8AbQAgAG8AIABuAG8AbQBlACAAaQBuAGYAbwByAG0AYQBkAG8A");
                         Nome = cert.Subject.ToString();
                         RetornoCertificado = 1;                                   //Certificado encontrado
@@ -261,12 +261,12 @@ namespace CTe_Util
                 X509Store store = new X509Store(StringCrypt.Uncrypt("TQBZAA=="), StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection collection = store.Certificates;
-                X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, System.DateTime.Now, false);
-                X509Certificate2Collection collection2 = collection1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
+                X509Certificate2Collection validCollection = collection.Find(X509FindType.FindByTimeValid, System.DateTime.Now, false);
+                X509Certificate2Collection signingCollection = validCollection.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
                 if (Nome == "" || Nome == null)
                 {
-                    X509Certificate2Collection collection3 = X509Certificate2UI.SelectFromCollection(collection2, StringCrypt.Uncrypt(""), StringCrypt.Uncrypt("UwBlAGwAZQBjAGkAbwBuAGUAIABvACAAQwBlAHIAdABpAGYAaQBjAGEAZABvACAARABpAGcAaQB0AGEAbAAgAHAAYQByAGEAIAB1AHMAbwAgAG4AbwAgAGEAcABsAGkAYwBhAHQAaQB2AG8A"), X509SelectionFlag.SingleSelection);
-                    if (collection3.Count == 0)
+                    X509Certificate2Collection selectedCollection = X509Certificate2UI.SelectFromCollection(signingCollection, StringCrypt.Uncrypt(""), StringCrypt.Uncrypt("UwBlAGwAZQBjAGkAbwBuAGUAIABvACAAQwBlAHIAdABpAGYAaQBjAGEAZABvACAARABpAGcAaQB0AGEAbAAgAHAAYQByAGEAIAB1AHMAbwAgAG4AbwAgAGEAcABsAGkAYwBhAHQAaQB2AG8A"), X509SelectionFlag.SingleSelection);
+                    if (selectedCollection.Count == 0)
                     {
                         cert.Reset();
                         MsgRetorno = StringCrypt.Uncrypt("");
@@ -274,7 +274,7 @@ namespace CTe_Util
                     }
                     else
                     {
-                        cert = collection3[0];
+                        cert = selectedCollection[0];
                         MsgRetorno = StringCrypt.Uncrypt("");
                         Nome = cert.Subject.ToString();
                         RetornoCertificado = 0;                                   // Certificado Selecionado
@@ -282,8 +282,8 @@ namespace CTe_Util
                 }
                 else
                 {
-                    X509Certificate2Collection collection3 = collection2.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
-                    if (collection3.Count == 0)
+                    X509Certificate2Collection selectedCollection = signingCollection.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
+                    if (selectedCollection.Count == 0)
                     {
                         cert.Reset();
                         MsgRetorno = StringCrypt.Uncrypt("NwAgAC0AIABFAHIAcgBvADoAIABOAGUAbgBoAHUAbQAgAGMAZQByAHQAaQBmAGkAYwBhAGQAbwAgAGQAaQBnAGkAdABhAGwAIAB2AOEAbABpAGQAbwAgAGYAbwBpACAAZQBuAGMAbwBuAHQAcgBhAGQAbwAgAGMAbwBtACAAbwAgAHMAdQBiAGoAZQBjAHQAIABuAGEAbQBlACAAKAA=") + Nome + StringCrypt.Uncrypt("KQAgAGkAbgBmAG8AcgBtAGEAZABvAA==");
@@ -292,7 +292,7 @@ namespace CTe_Util
                     }
                     else
                     {
-                        cert = collection3[0];
+                        cert = selectedCollection[0];
                         MsgRetorno = StringCrypt.Uncrypt("MQAgAC0AIABFAHgAaQBzAHQAZQAgAHUAbQAgAGMAZQByAHQAaQBmAGkAYwBhAGQAbwAgAGQAaQBnAGkAdABhAGwAIABjAG8AbQAgAG8AIABuAG8AbQBlACAAaQBuAGYAbwByAG0AYQBkAG8A");
                         Nome = cert.Subject.ToString();
                         RetornoCertificado = 1;                                   // Certificado Localizado
@@ -465,17 +465,17 @@ namespace CTe_Util
             msgResultado = "OK - XML válido";
             return 0;
         }
-        private static bool ValidaChave(string EditBox1)
+        private static bool ValidaChave(string chaveInformada)
         {
             string chaveCalculada;
             string chave;
-            if (EditBox1.StartsWith(StringCrypt.Uncrypt("QwBUAGUA")))
+            if (chaveInformada.StartsWith(StringCrypt.Uncrypt("QwBUAGUA")))
             {
-                chave = EditBox1.Substring(3);
+                chave = chaveInformada.Substring(3);
             }
             else
             {
-                chave = EditBox1;
+                chave = chaveInformada;
             }
             if (chave.Length != 44)
             {
