@@ -37,7 +37,7 @@ namespace CTe_Util
 			iRet=Valida_Chave_Consulta(tipoAmbiente, chave, licenca, out msgResultado, "RQBuAHYAaQBhAEwAbwB0AGUA",true);
 			if(iRet>0){return iRet;}
 			
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -146,7 +146,7 @@ namespace CTe_Util
 			string ctWS_timeout;
 			string ctWS_version;
 			//---------------------------------------------------------------------------------
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -258,7 +258,7 @@ namespace CTe_Util
 			string ctWS_timeout;
 			string ctWS_version;
 			//---------------------------------------------------------------------------------
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -370,7 +370,7 @@ namespace CTe_Util
 			string ctWS_timeout;
 			string ctWS_version;
 			//---------------------------------------------------------------------------------
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -485,7 +485,7 @@ namespace CTe_Util
 			int iRet=Valida_Chave_Consulta(tipoAmbiente, chaveCTe.Substring(6, 14), licenca, out msgResultado, "CancelaCT", true);
 			if(iRet>0){return iRet;}
 			//---------------------------------------------------------------------------------
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -595,7 +595,7 @@ namespace CTe_Util
 			int iRet=Valida_Chave_Consulta(tipoAmbiente, CNPJ, licenca, out msgResultado, "InutilizaNroCT", true);
 			if(iRet>0){return iRet;}
 			//---------------------------------------------------------------------------------
-			string cUFAutorizador=Organizacao_Data_UF(siglaUF);
+			string cUFAutorizador=Obtem_codigo_UF(siglaUF);
 			if(cUFAutorizador=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA
@@ -776,7 +776,7 @@ namespace CTe_Util
 				return 33; //TIPO DE ARGUMENTO INVALIDO
 			}
 			//---------------------------------------------------------------------------------
-			string cUF=Organizacao_Data_UF(siglaUF);
+			string cUF=Obtem_codigo_UF(siglaUF);
 			if(cUF=="LQAxAA=="){
 				msgResultado="MgAgAC0AIABFAHIAcgBvADoAIABBACAAcwBpAGcAbABhACAAZABhACAAVQBGACAAKAA=" + siglaUF + "KQAgAGkAbgBmAG8AcgBtAGEAZABhACAA6QAgAGkAbgB2AOEAbABpAGQAYQA=";
 				return 2; //SIGLA DA UF INVALIDA

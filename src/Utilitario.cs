@@ -194,7 +194,7 @@ namespace CTe_Util
             { "SC", "42" }, { "RS", "43" }, { "MS", "50" }, { "MT", "51" }, { "GO", "52" }, { "DF", "53" } };
 
         //Retorna o código IBGE da UF informada
-        internal string Organizacao_Data_UF(string siglaUF)
+        internal string Obtem_codigo_UF(string siglaUF)
         {
             for (int i = 0; i < TabelaUF.GetLength(0); i++)
             {
