@@ -76,7 +76,6 @@ namespace CTe_Util
                 else
                 {
                     cert = selectedCollection[0];
-                    string algorit1 = cert.GetKeyAlgorithm().ToString();
                     XmlDocument xmldoc = new XmlDocument();
                     xmldoc.PreserveWhitespace = false;
                     xmldoc.XmlResolver = null;
@@ -184,7 +183,7 @@ namespace CTe_Util
                     {
                         cert = selectedCollection[0];
                         MsgResultado = StringCrypt.Uncrypt("");
-                        Nome = cert.Subject.ToString();
+                        Nome = cert.Subject;
                         RetornoCertificado = 0;                                   //Certificado selecionado
                     }
                 }
@@ -202,7 +201,7 @@ namespace CTe_Util
                     {
                         cert = selectedCollection[0];
                         MsgResultado = StringCrypt.Uncrypt("RgBvAGkAIABzAGUAbABlAGMAaQBvAG4AYQBkAG8AIAB1AG0AIABDAGUAcgB0AGkAZgBpAGMAYQBkAG8AIABjAG8AbQAgAG8AIABuAG8AbQBlACAAaQBuAGYAbwByAG0AYQBkAG8A");
-                        Nome = cert.Subject.ToString();
+                        Nome = cert.Subject;
                         RetornoCertificado = 1;                                   //Certificado encontrado
                     }
                 }
@@ -276,7 +275,7 @@ namespace CTe_Util
                     {
                         cert = selectedCollection[0];
                         MsgRetorno = StringCrypt.Uncrypt("");
-                        Nome = cert.Subject.ToString();
+                        Nome = cert.Subject;
                         RetornoCertificado = 0;                                   // Certificado Selecionado
                     }
                 }
@@ -294,7 +293,7 @@ namespace CTe_Util
                     {
                         cert = selectedCollection[0];
                         MsgRetorno = StringCrypt.Uncrypt("MQAgAC0AIABFAHgAaQBzAHQAZQAgAHUAbQAgAGMAZQByAHQAaQBmAGkAYwBhAGQAbwAgAGQAaQBnAGkAdABhAGwAIABjAG8AbQAgAG8AIABuAG8AbQBlACAAaQBuAGYAbwByAG0AYQBkAG8A");
-                        Nome = cert.Subject.ToString();
+                        Nome = cert.Subject;
                         RetornoCertificado = 1;                                   // Certificado Localizado
                     }
                 }
